@@ -1,0 +1,11 @@
+using System.Windows;
+
+namespace Cryplix
+{
+    /// <summary>
+    /// Приложение.
+    /// </summary>
+    public partial class App : Application
+    {
+    }
+}
