@@ -22,6 +22,7 @@ namespace Cryplix
         private ObservableCollection<FileDescriptor> filesForDecription;
         private long totalBytes;
         private long processedBytes;
+        private bool cancelled;
 
         #region Constructor
         
@@ -88,7 +89,12 @@ namespace Cryplix
                 {
                     DecryptFile(file, processingParamsBase.Password);
                 }
+                if (bw.CancellationPending)
+                {
+                    break;
+                }
             }
+            cancelled = bw.CancellationPending;
             e.Result = e.Argument;
         }
 
@@ -112,8 +118,11 @@ namespace Cryplix
                 bCancelEncryption.Visibility = Visibility.Hidden;
                 pbEncrypting.Value = 0;
                 pbEncrypting.Visibility = Visibility.Hidden;
-                files.Clear();
-                ShowMessage("Шифрование успешно завершено!", MessageBoxType.Message);
+                if (!cancelled)
+                {
+                    files.Clear();
+                    ShowMessage("Шифрование успешно завершено!", MessageBoxType.Message);
+                }
             }
             else if (e.Result is DecryptionParams)
             {
@@ -121,8 +130,11 @@ namespace Cryplix
                 bCancelDecryption.Visibility = Visibility.Hidden;
                 pbDecrypting.Value = 0;
                 pbDecrypting.Visibility = Visibility.Hidden;
-                filesForDecription.Clear();
-                ShowMessage("Дешифрование успешно завершено!", MessageBoxType.Message);
+                if (!cancelled)
+                {
+                    filesForDecription.Clear();
+                    ShowMessage("Дешифрование успешно завершено!", MessageBoxType.Message);
+                }
             }
         }
 
@@ -236,6 +248,11 @@ namespace Cryplix
 
         private void bProcessEncryption_Click(object sender, RoutedEventArgs e)
         {
+            if (bw.IsBusy)
+            {
+                ShowMessage("Дождитесь завершения текущего процесса!", MessageBoxType.Message);
+                return;
+            }
             if (tbPassword.Password != tbConfirmPassword.Password)
             {
                 ShowMessage("Введенные пароли не совпадают!", MessageBoxType.Message);
@@ -266,6 +283,11 @@ namespace Cryplix
 
         private void bProcessDecryption_Click(object sender, RoutedEventArgs e)
         {
+            if (bw.IsBusy)
+            {
+                ShowMessage("Дождитесь завершения текущего процесса!", MessageBoxType.Message);
+                return;
+            }
             var fileList = new List<string>();
             foreach (var file in filesForDecription)
             {
@@ -452,6 +474,7 @@ namespace Cryplix
                 }
 
                 cryptic.Clear();
+                decryptedFileFs.Flush();
                 decStream.Close();
             }
             catch (Exception ex)
@@ -463,7 +486,6 @@ namespace Cryplix
             {
                 if (decryptedFileFs != null)
                 {
-                    decryptedFileFs.Flush();
                     decryptedFileFs.Close();
                 }
                 if (encryptedFileFs != null) encryptedFileFs.Close();

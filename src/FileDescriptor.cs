@@ -47,11 +47,11 @@ namespace Cryplix
         }
         public static bool operator ==(FileDescriptor fileDescriptor1, FileDescriptor fileDescriptor2)
         {
-            return fileDescriptor1.Equals(fileDescriptor2);
+            return Equals(fileDescriptor1, fileDescriptor2);
         }
         public static bool operator !=(FileDescriptor fileDescriptor1, FileDescriptor fileDescriptor2)
         {
-            return !fileDescriptor1.Equals(fileDescriptor2);
+            return !Equals(fileDescriptor1, fileDescriptor2);
         }
     }
 }

@@ -49,6 +49,10 @@ namespace Security.Tests
             Assert.False(files.Contains(new FileDescriptor(files, @"C:\Docs\c.txt")));
             Assert.False(files.Contains(new FileDescriptor(filesForDecription, @"C:\Docs\a.txt")));
 
+            FileDescriptor none = null;
+            Assert.True(none == null);
+            Assert.True(none != files[0]);
+
             Assert.True(files.Remove(new FileDescriptor(files, @"C:\Docs\a.txt")));
             Assert.Single(files);
             Assert.Equal(@"C:\Docs\b.txt", files[0].File);
