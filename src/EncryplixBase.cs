@@ -365,12 +365,9 @@ namespace Cryplix
 
                 TripleDESCryptoServiceProvider cryptic = new TripleDESCryptoServiceProvider();
                 byte[] tmpSource = Encoding.UTF8.GetBytes(password);
-                byte[] tmpHash;
-                byte[] salt = new byte[8];
-                tmpHash = salt;
                 PasswordDeriveBytes hash = new PasswordDeriveBytes(tmpSource, null);
                 cryptic.Key = hash.CryptDeriveKey("TripleDES", "SHA1", 192, cryptic.IV);
-                cryptic.IV = tmpHash;
+                cryptic.IV = new byte[8];
                 ClearBytes(tmpSource);
                 CryptoStream encStream = new CryptoStream(encryptedFileFs, cryptic.CreateEncryptor(), CryptoStreamMode.Write);
 
@@ -437,12 +434,9 @@ namespace Cryplix
                 
                 TripleDESCryptoServiceProvider cryptic = new TripleDESCryptoServiceProvider();
                 byte[] tmpSource = Encoding.UTF8.GetBytes(password);
-                byte[] tmpHash;
-                byte[] salt = new byte[8];
-                tmpHash = salt;
                 PasswordDeriveBytes hash = new PasswordDeriveBytes(tmpSource, null);
                 cryptic.Key = hash.CryptDeriveKey("TripleDES", "SHA1", 192, cryptic.IV);
-                cryptic.IV = tmpHash;
+                cryptic.IV = new byte[8];
                 ClearBytes(tmpSource);
 
                 CryptoStream decStream = new CryptoStream(encryptedFileFs, cryptic.CreateDecryptor(), CryptoStreamMode.Read);
