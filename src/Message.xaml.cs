@@ -62,7 +62,7 @@ namespace Cryplix
         /// </summary>
         private void bClose_Click(object sender, RoutedEventArgs e)
         {
-            this.DialogResult = (bool?)true;
+            this.DialogResult = true;
             this.Close();
         }
 
@@ -71,7 +71,7 @@ namespace Cryplix
         /// </summary>
         private void bYes_Click(object sender, RoutedEventArgs e)
         {
-            this.DialogResult = (bool?)true;
+            this.DialogResult = true;
             this.Close();
         }
 
@@ -80,7 +80,7 @@ namespace Cryplix
         /// </summary>
         private void bNo_Click(object sender, RoutedEventArgs e)
         {
-            this.DialogResult = (bool?)false;
+            this.DialogResult = false;
             this.Close();
         }
 
