@@ -19,7 +19,7 @@ namespace Cryplix
     {
         private BackgroundWorker bw;
         private ObservableCollection<FileDescriptor> files;
-        private ObservableCollection<FileDescriptor> filesForDecription;
+        private ObservableCollection<FileDescriptor> filesForDecryption;
         private long totalBytes;
         private long processedBytes;
         private bool cancelled;
@@ -41,8 +41,8 @@ namespace Cryplix
             files = new ObservableCollection<FileDescriptor>();
             lvEs.ItemsSource = files;
             // Инициализация файлов для расшифрования.
-            filesForDecription = new ObservableCollection<FileDescriptor>();
-            lvDs.ItemsSource = filesForDecription;
+            filesForDecryption = new ObservableCollection<FileDescriptor>();
+            lvDs.ItemsSource = filesForDecryption;
             this.Focus();
         }
 
@@ -132,7 +132,7 @@ namespace Cryplix
                 pbDecrypting.Visibility = Visibility.Hidden;
                 if (!cancelled)
                 {
-                    filesForDecription.Clear();
+                    filesForDecryption.Clear();
                     ShowMessage("Дешифрование успешно завершено!", MessageBoxType.Message);
                 }
             }
@@ -181,9 +181,9 @@ namespace Cryplix
             {
                 foreach (string file in fileDialog.FileNames)
                 {
-                    if (!filesForDecription.Contains(new FileDescriptor(filesForDecription, file)))
+                    if (!filesForDecryption.Contains(new FileDescriptor(filesForDecryption, file)))
                     {
-                        filesForDecription.Add(new FileDescriptor(filesForDecription, file));
+                        filesForDecryption.Add(new FileDescriptor(filesForDecryption, file));
                     }
                 }
             }
@@ -196,7 +196,7 @@ namespace Cryplix
 
         private void RemoveFilesFromDecryptionListBinding_Executed(object sender, RoutedEventArgs e)
         {
-            filesForDecription.Remove(lvDs.SelectedItem as FileDescriptor);
+            filesForDecryption.Remove(lvDs.SelectedItem as FileDescriptor);
         }
 
         private void RemoveFilesFromDecryptionListBinding_CanExecute(object sender, CanExecuteRoutedEventArgs e)
@@ -235,9 +235,9 @@ namespace Cryplix
             string[] draggedFiles = (string[])e.Data.GetData(DataFormats.FileDrop, true);
             foreach (string file in draggedFiles)
             {
-                if (File.Exists(file) && !filesForDecription.Contains(new FileDescriptor(filesForDecription, file)))
+                if (File.Exists(file) && !filesForDecryption.Contains(new FileDescriptor(filesForDecryption, file)))
                 {
-                    filesForDecription.Add(new FileDescriptor(filesForDecription, file));
+                    filesForDecryption.Add(new FileDescriptor(filesForDecryption, file));
                 }
             }
         }
@@ -289,7 +289,7 @@ namespace Cryplix
                 return;
             }
             var fileList = new List<string>();
-            foreach (var file in filesForDecription)
+            foreach (var file in filesForDecryption)
             {
                 fileList.Add(file.File);
             }

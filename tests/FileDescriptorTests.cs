@@ -41,13 +41,13 @@ namespace Security.Tests
         public void SameFileIsFoundAndRemovedOnlyInItsOwnList()
         {
             var files = new ObservableCollection<FileDescriptor>();
-            var filesForDecription = new ObservableCollection<FileDescriptor>();
+            var filesForDecryption = new ObservableCollection<FileDescriptor>();
             Add(files, @"C:\Docs\a.txt");
             Add(files, @"C:\Docs\b.txt");
 
             Assert.True(files.Contains(new FileDescriptor(files, @"C:\Docs\a.txt")));
             Assert.False(files.Contains(new FileDescriptor(files, @"C:\Docs\c.txt")));
-            Assert.False(files.Contains(new FileDescriptor(filesForDecription, @"C:\Docs\a.txt")));
+            Assert.False(files.Contains(new FileDescriptor(filesForDecryption, @"C:\Docs\a.txt")));
 
             FileDescriptor none = null;
             Assert.True(none == null);
