@@ -380,7 +380,7 @@ namespace Cryplix
 
                 while (readBytes != 0)
                 {
-                    // Отслеживаем отку.
+                    // Отслеживаем отмену.
                     if (bw.CancellationPending)
                     {
                         cryptic.Clear();
@@ -421,7 +421,7 @@ namespace Cryplix
         /// Полный путь и имя файла.
         /// </param>
         /// <param name="password">
-        /// Парль.
+        /// Пароль.
         /// </param>
         private void DecryptFile(string file, string password)
         {
@@ -450,7 +450,7 @@ namespace Cryplix
 
                 while (readBytes != 0)
                 {
-                    // Отслеживаем отку.
+                    // Отслеживаем отмену.
                     if (bw.CancellationPending)
                     {
                         cryptic.Clear();
